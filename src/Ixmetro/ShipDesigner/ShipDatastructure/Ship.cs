@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Ixmetro.ShipDesigner.ShipDatastructure
+{
+    public class Ship
+    {
+
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Ixmetro.ShipDesigner.ShipDatastructure
+{
+    public class Utility
+    {
+    }
+}
