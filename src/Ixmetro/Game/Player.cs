@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Ixmetro.Util;
 using Ixmetro.UI;
 using Ixmetro.Game.UI;
-using MLAPI.Serialization;
 using MLAPI.NetworkVariable;
 using MLAPI.Messaging;
 namespace Ixmetro.Game

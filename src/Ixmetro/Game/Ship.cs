@@ -5,7 +5,6 @@ using UnityEngine;
 using Ixmetro.Game.UI;
 using Ixmetro.ShipDesigner;
 using Ixmetro.ShipDesigner.ShipDatastructure;
-using MLAPI.Serialization;
 using MLAPI;
 using MLAPI.NetworkVariable;
 using MLAPI.Messaging;

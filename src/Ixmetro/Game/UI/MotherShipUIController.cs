@@ -119,7 +119,7 @@ public class MotherShipUIController : MonoBehaviour
                 });
             }
 
-            _shipArchiveContent.transform.sizeDelta = new Vector2(0, 90 * foundFiles.Length);
+            _shipArchiveContent.sizeDelta = new Vector2(0, 90 * foundFiles.Length);
         }
     }
 
