@@ -86,11 +86,12 @@ public class PopulateVerticalView : MonoBehaviour
         PlayerNameInputField.text = playerName;
         PlayerNameInputField.readOnly = true;
 
-        // add onClick events for cancel and startGame button
+        // add onClick events for cancel and startGame button, replacing those of an earlier opening
+        CancelButton.onClick.RemoveAllListeners();
         CancelButton.onClick.AddListener(()=>onCancel());
-        // AddListener never removes earlier handlers, so each opening of a form adds one more Host
-        // call to the button. Convert.ToInt32 throws a FormatException on a non-numeric port.
-        StartGameButton.onClick.AddListener(()=>StartOrJoinServer.Singleton.Host(Convert.ToInt32(PortInputField.text), PlayerNameInputField.text));
+        StartGameButton.onClick.RemoveAllListeners();
+        // A non-numeric port leaves 0, which Host replaces with its default port.
+        StartGameButton.onClick.AddListener(()=>StartOrJoinServer.Singleton.Host(int.TryParse(PortInputField.text, out int port) ? port : 0, PlayerNameInputField.text));
     }
 
     void onClickCreate()
@@ -117,14 +118,16 @@ public class PopulateVerticalView : MonoBehaviour
         PortInputField.text = "7777";
         PlayerNameInputField.text = (PlayerPrefs.HasKey("PlayerName")) ? PlayerPrefs.GetString("PlayerName") : "name";
 
-        // add onClick events for cancel and startGame button
+        // add onClick events for cancel and startGame button, replacing those of an earlier opening
+        CancelButton.onClick.RemoveAllListeners();
         CancelButton.onClick.AddListener(()=>onCancel());
+        StartGameButton.onClick.RemoveAllListeners();
         // Host takes the port and name fields; the IP field is not passed.
-        StartGameButton.onClick.AddListener(()=>StartOrJoinServer.Singleton.Host(Convert.ToInt32(PortInputField.text), PlayerNameInputField.text));
+        StartGameButton.onClick.AddListener(()=>StartOrJoinServer.Singleton.Host(int.TryParse(PortInputField.text, out int port) ? port : 0, PlayerNameInputField.text));
     }
 
     /// <summary>
-    /// Only hides the form; listeners added to Cancel and Start stay attached.
+    /// Only hides the form; the next opening replaces the listeners of Cancel and Start.
     /// </summary>
     void onCancel()
     {
