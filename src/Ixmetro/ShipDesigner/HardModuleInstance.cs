@@ -14,8 +14,8 @@ namespace Ixmetro.ShipDesigner
         public void Awake()
         {
             // The counter is static, shared by all instances and never reset, so the first created
-            // is named A, the next B.
-            __name = strings[counter];
+            // is named A, the next B, and after O the names start at A again.
+            __name = strings[counter % strings.Length];
             counter++;
             name = __name;          
         }
