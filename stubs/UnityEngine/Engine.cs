@@ -29,7 +29,7 @@ namespace UnityEngine
         /// <summary>Forgets every object and scene, as a fresh start of the player.</summary>
         public static void Reset()
         {
-            foreach (var g in _objects.ToList()) g.isDestroyed = true;
+            foreach (var g in _objects.ToList()) { g.isDestroyed = true; foreach (var c in g.components) c.isDestroyed = true; }
             _objects.Clear(); _destroyQueue.Clear(); _coroutines.Clear(); _scenes.Clear();
             _pendingScene = null; _pendingOperation = null; frameCount = 0; QuitRequested = false;
             Input.Reset();
