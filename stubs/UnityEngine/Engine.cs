@@ -26,10 +26,10 @@ namespace UnityEngine
         /// <summary>Set by Application.Quit: the host stops its loop.</summary>
         public static bool QuitRequested { get; internal set; }
 
-        /// <summary>Forgets every object and scene, as a fresh start of the player.</summary>
+        /// <summary>Forgets every object and scene, as a fresh start of the player; the last run's objects are destroyed as on quitting.</summary>
         public static void Reset()
         {
-            foreach (var g in _objects.ToList()) g.isDestroyed = true;
+            foreach (var g in Roots().ToList()) DestroyNow(g);
             _objects.Clear(); _destroyQueue.Clear(); _coroutines.Clear(); _scenes.Clear();
             _pendingScene = null; _pendingOperation = null; frameCount = 0; QuitRequested = false;
             Input.Reset();

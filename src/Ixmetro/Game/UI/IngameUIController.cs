@@ -56,7 +56,7 @@ public class IngameUIController : MonoBehaviour
     private Dictionary<Ship, RectTransform> _targetedShips;
     private void Awake()
     {
-        if (Instance is null)
+        if (Instance == null)
         {
             Instance = this;
         }
