@@ -337,17 +337,14 @@ namespace UnityEngine
     public class Time
     {
         public static float deltaTime => Engine.FrameTime;
-        public static float fixedDeltaTime => Engine.FrameTime;
         public static float time => Engine.frameCount * Engine.FrameTime;
     }
 
     public class AsyncOperation
     {
         public event Action<AsyncOperation> completed;
-        public bool isDone { get; private set; }
         internal void Complete()
         {
-            isDone = true;
             try { completed?.Invoke(this); }
             catch (Exception e) { Debug.LogException(e); }
         }

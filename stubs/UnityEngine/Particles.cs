@@ -27,7 +27,6 @@ namespace UnityEngine
 
         public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
         public bool isPlaying => _playing ?? m_PlayOnAwake;
-        public int particleCount => _particles.Count;
         public EmissionModule emission => new EmissionModule(this);
 
         public void Play() => _playing = true;
