@@ -120,7 +120,7 @@ namespace UnityEngine
         internal static void SendToObject(GameObject g, string message, params object[] args)
         {
             foreach (var b in g.components.OfType<MonoBehaviour>().ToList())
-                if (Runs(b) || message == "OnDestroy") Send(b, message, args);
+                if (Runs(b)) Send(b, message, args);
         }
 
         private static MethodInfo FindMethod(Type type, string name)
@@ -133,13 +133,8 @@ namespace UnityEngine
             return _methods[(type, name)] = m;
         }
 
-        /// <summary>Wakes a newly added behaviour at once, unless a scene is loading (the scene wakes together) or it is a prefab.</summary>
-        internal static void WakeNew(GameObject g)
-        {
-            if (!_loading && !g.isAsset) Wake(g);
-        }
-
-        /// <summary>Awake and OnEnable for every not yet woken behaviour of an active object in the tree.</summary>
+        /// <summary>Awake and OnEnable for every not yet woken behaviour of an active object in the tree; nothing while a scene
+        /// loads (the scene wakes together) or in a prefab.</summary>
         internal static void Wake(GameObject g)
         {
             if (_loading || g.isAsset || g.isDestroyed || !g.activeInHierarchy) return;

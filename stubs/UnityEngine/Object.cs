@@ -107,7 +107,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type);
             c.go = this;
             components.Add(c);
-            if (c is MonoBehaviour) Engine.WakeNew(this);
+            if (c is MonoBehaviour) Engine.Wake(this);
             return c;
         }
 
