@@ -86,20 +86,25 @@ namespace MLAPI
             else ConnectionApprovalCallback(NetworkConfig.ConnectionData, clientId, answer);
         }
 
+        /// <summary>Server only, as in MLAPI: a client leaves with StopClient.</summary>
         public void DisconnectClient(ulong clientId)
         {
+            if (!IsServer) throw new InvalidOperationException("Only the server can disconnect clients.");
             if (ConnectedClients.TryGetValue(clientId, out var client))
             {
                 ConnectedClients.Remove(clientId);
                 if (client.PlayerObject != null) Destroy(client.PlayerObject.gameObject);
             }
-            if (clientId == LocalClientId)
-            {
-                foreach (var other in ConnectedClients.Values)
-                    if (other.PlayerObject != null) Destroy(other.PlayerObject.gameObject);
-                ConnectedClients.Clear();
-                IsListening = IsServer = IsHost = IsClient = false;
-            }
+            if (clientId == LocalClientId) StopClient();
+        }
+
+        /// <summary>Networking stops and the player objects go.</summary>
+        public void StopClient()
+        {
+            foreach (var other in ConnectedClients.Values)
+                if (other.PlayerObject != null) Destroy(other.PlayerObject.gameObject);
+            ConnectedClients.Clear();
+            IsListening = IsServer = IsHost = IsClient = false;
         }
     }
 

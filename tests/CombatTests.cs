@@ -58,6 +58,8 @@ namespace Tests
         public void GunsDestroyTheRockAndDamageTheEnemy()
         {
             var p = Explore();
+            Example.Game.Find("Player(Clone)").GetComponent<Ixmetro.Game.Player>().GetDamageServerRpc(-50);
+            Assert.Equal("IngameUI/HealthText text \"100 HP\"", p.Show("IngameUI/HealthText"));
             p.Do("hold Mouse0", "wait 0.3");
             Assert.Equal("Rock at (0, 1, 12)", p.Show("Rock"));
             p.Do("wait 0.4", "release Mouse0");
@@ -109,6 +111,15 @@ namespace Tests
             p.Do("move -0.7 1", "wait 3.6", "move 0 1", "wait 2", "move 0 0", "wait 4");
             Assert.True(At(p, "Enemy")[2] < 75);
             Assert.NotEqual("IngameUI/HealthText text \"100 HP\"", p.Show("IngameUI/HealthText"));
+            // Dead, the player is no target: the enemy, set close beside it, patrols and holds its fire.
+            var player = Example.Game.Find("Player(Clone)").transform;
+            player.GetComponent<Ixmetro.Game.Player>().GetDamageServerRpc(1000);
+            p.Do("wait 0.1");
+            var enemyShip = Example.Game.Find("Enemy").transform;
+            enemyShip.position = player.position + new UnityEngine.Vector3(10, 0, 0);
+            enemyShip.LookAt(player.position, UnityEngine.Vector3.up);
+            p.Do("wait 0.3");
+            Assert.Equal(0f, enemyShip.Find("Guns").GetComponent<UnityEngine.ParticleSystem>().emission.rateOverTime.constant);
         }
 
         [Fact]

@@ -136,6 +136,9 @@ namespace Tests
         [Fact]
         public void SaveWritesTheShipFrontToBackAndOverwritesAnEntry()
         {
+            // As on a fresh install, there is no save folder yet.
+            string folder = Path.GetDirectoryName(ShipFile("My_Ship"));
+            Directory.Move(folder, "ships.kept");
             try
             {
                 var p = ThreeModuleShip();
@@ -149,7 +152,11 @@ namespace Tests
                 Assert.Contains("will be overwritten", p.Do($"click {Panel}/SaveButton"));
                 Assert.Equal("Hull:Bow,Engine:Stern,", File.ReadAllText(ShipFile("My_Ship")));
             }
-            finally { File.Delete(ShipFile("My_Ship")); }
+            finally
+            {
+                if (Directory.Exists(folder)) Directory.Delete(folder, true);
+                Directory.Move("ships.kept", folder);
+            }
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using MLAPI;
 using UnityEngine.UI;
 using Xunit;
@@ -142,7 +143,8 @@ namespace Tests
         {
             var p = Host();
             p.Do("key Escape", "click EscapeMenu/Panel/MainMenuButton");
-            Host(p);
+            // The returning menu's approval check is the only one.
+            Assert.Single(Regex.Matches(p.Do("click Canvas/GameList/GameRow(Clone)", "click Canvas/StartGameButton"), "Approval:"));
             Assert.Equal("IngameUI/HealthText text \"100 HP\"", p.Show("IngameUI/HealthText"));
             Assert.Same(Ixmetro.Game.UI.IngameUIController.Instance.Target, Get<GamePlayer>("Player(Clone)"));
         }
@@ -195,6 +197,9 @@ namespace Tests
             Assert.Equal("Player(Clone)/Model at (0, 1, 2)", p.Show("Player(Clone)/Model"));
             p.Do("key Escape", "click EscapeMenu/Panel/MothershipButton");
             Assert.Equal("Player(Clone)/Model (inactive)", p.Show("Player(Clone)/Model"));
+            p.Do("key Escape", "click EscapeMenu/Panel/MainMenuButton", "wait 0.1");
+            Assert.False(NetworkManager.Singleton.IsListening);
+            Assert.Equal("Canvas/DesignerButton interactable true", p.Show("Canvas/DesignerButton"));
         }
     }
 }

@@ -1,10 +1,11 @@
 using UnityEngine;
+using MLAPI;
 using MLAPI.NetworkVariable;
 using MLAPI.Messaging;
 
 namespace Ixmetro.Game
 {
-    public class DestroyableObject : MonoBehaviour, IDamageable
+    public class DestroyableObject : NetworkBehaviour, IDamageable
     {
         [SerializeField]
         [Min(0)]

@@ -110,6 +110,11 @@ namespace Ixmetro.Game
 
             if (currentPlayers.Length >= 1)
             {
+                if (target != null && !target.GetComponent<Player>().IsAlive)
+                {
+                    target = null;
+                }
+
                 for (int i = 0; i < currentPlayers.Length; i++)
                 {
                     if (target == null && currentPlayers[i].GetComponent<Player>().IsAlive)

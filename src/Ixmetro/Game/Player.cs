@@ -114,6 +114,8 @@ namespace Ixmetro.Game
             {
                 return;
             }
+            if (!(damageAmount >= 0))
+                return;
 
             _lifePoints.Value -= damageAmount;
             if (_lifePoints.Value <= 0)

@@ -13,7 +13,10 @@ namespace Ixmetro.Game
 
         public void ChangeSceneWithDisconnect(int sceneID)
         {
-            NetworkManager.Singleton.DisconnectClient(NetworkManager.Singleton.LocalClientId);
+            if (NetworkManager.Singleton.IsServer)
+                NetworkManager.Singleton.DisconnectClient(NetworkManager.Singleton.LocalClientId);
+            else
+                NetworkManager.Singleton.StopClient();
             SceneManager.LoadScene(sceneID);
         }
     }

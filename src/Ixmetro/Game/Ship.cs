@@ -147,6 +147,7 @@ namespace Ixmetro.Game
                 _nameSign = new GameObject("player_label");
                 TextMesh tm = _nameSign.AddComponent<TextMesh>();
                 tm.text = DisplayName;
+                displayName.OnValueChanged += (oldName, newName) => tm.text = newName;
 
                 tm.color = new Color(0.8f, 0.8f, 0.8f);
                 tm.fontStyle = FontStyle.Bold;

@@ -341,6 +341,7 @@ namespace Ixmetro.ShipDesigner
                 shipName = shipButton.transform.Find("InputField (TMP)").Find("Text Area").Find("Text").GetComponent<TMP_Text>().text.Trim().Replace(' ', '_');
                 file = new FileInfo($"savefiles/ships/{shipName}.ship");
             }
+            file.Directory.Create();
 
             if (file.Exists)
             {
@@ -452,11 +453,15 @@ namespace Ixmetro.ShipDesigner
                 if (!Factory.LoadedHardModules.ContainsKey(moduleCategorieString))
                 {
                     Debug.LogWarning("There are no modules loaded in the categorie '" + moduleCategorieString + "'");
+                    dship = desShip;
+                    ClearCurrentShip();
                     return null;
                 }
                 if (!Factory.LoadedHardModules[moduleCategorieString].ContainsKey(moduleTypeString))
                 {
                     Debug.LogWarning("There are no module loaded with the type '" + moduleTypeString + "' in the categorie " + moduleCategorieString + "'");
+                    dship = desShip;
+                    ClearCurrentShip();
                     return null;
                 }
 

@@ -23,9 +23,13 @@ namespace UI.MainMenu
             {
                 // Only the first instance becomes Singleton; later ones remove this component.
                 Destroy(this);
+                return;
             }
 
             //add approvalcheck from networkmanager class as Networkmanager.approvalcheck delegate.
+            // The check outlives the menu (the host starts once scene 1 is loaded), so a returning
+            // menu replaces it rather than adding a second one.
+            NetworkManager.Singleton.ConnectionApprovalCallback -= ApprovalCheck;
             NetworkManager.Singleton.ConnectionApprovalCallback += ApprovalCheck;
         }
 
@@ -77,7 +81,7 @@ namespace UI.MainMenu
         }
 
         //approval check that checks the given password with the local chosen password, as bytes
-        private void ApprovalCheck(byte[] connectionData, ulong clientID, NetworkManager.ConnectionApprovedDelegate callback)
+        private static void ApprovalCheck(byte[] connectionData, ulong clientID, NetworkManager.ConnectionApprovedDelegate callback)
         {
             // Joining clients must send exactly this ASCII string, as Join does, or they are
             // refused.

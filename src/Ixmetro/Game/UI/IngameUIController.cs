@@ -74,6 +74,11 @@ public class IngameUIController : MonoBehaviour
         TeamManager.OnElementRemoved += ShipListItemRemoved;
     }
 
+    private void OnDestroy()
+    {
+        TeamManager.OnElementRemoved -= ShipListItemRemoved;
+    }
+
     void Update()
     {
         if (_target is null)
