@@ -81,7 +81,7 @@ namespace UnityEngine
             int index = _pendingScene.Value;
             var op = _pendingOperation;
             _pendingScene = null; _pendingOperation = null;
-            foreach (var g in SceneObjects().Where(g => g.transform.parentField == null && !g.kept).ToList()) DestroyNow(g);
+            foreach (var g in Roots().Where(g => !g.kept).ToList()) DestroyNow(g);
             _loading = true;
             try { _scenes[index](); }
             finally { _loading = false; }

@@ -60,7 +60,7 @@ namespace UnityEngine
 
         internal static void StepAll()
         {
-            foreach (var ps in Engine.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<ParticleSystem>()).ToList())
+            foreach (var ps in FindObjectsOfType<ParticleSystem>())
                 if (!ps.isDestroyed) ps.Step();
         }
 

@@ -96,7 +96,7 @@ namespace UnityEngine
         internal static void Reset() => _touching.Clear();
 
         internal static List<Collider> ActiveColliders() =>
-            Engine.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Collider>()).Where(c => c.enabled).ToList();
+            Object.FindObjectsOfType<Collider>().Where(c => c.enabled).ToList();
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) =>
             Raycast(origin, direction, out hitInfo, maxDistance, ~0);
@@ -160,7 +160,7 @@ namespace UnityEngine
         /// <summary>One fixed step: rigidbodies move, then overlaps that begin send OnCollisionEnter or OnTriggerEnter.</summary>
         internal static void Step()
         {
-            foreach (var rb in Engine.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Rigidbody>()).ToList())
+            foreach (var rb in Object.FindObjectsOfType<Rigidbody>())
                 rb.transform.position += rb.velocity * Engine.FrameTime;
 
             var boxes = new List<(Collider c, Vector3 min, Vector3 max, GameObject root, Rigidbody rb)>();

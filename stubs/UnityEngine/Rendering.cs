@@ -12,8 +12,7 @@ namespace UnityEngine
 
         /// <summary>The first enabled camera on an active object tagged "MainCamera".</summary>
         public static Camera main =>
-            Engine.SceneObjects().Where(g => g.activeInHierarchy && g.tag == "MainCamera")
-                .Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
+            FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera");
 
         /// <summary>Unprojects a pixel (x, y) at depth z in front of the camera (perspective, 60 degrees vertical).</summary>
         public Vector3 ScreenToWorldPoint(Vector3 position)
