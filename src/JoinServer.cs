@@ -19,7 +19,7 @@ public class JoinServer : MonoBehaviour
     }
     private void Start() {
         // Prefills the saved player name, or "name" when none is stored.
-        _playerName.text = (PlayerPrefs.HasKey("PlayerName")) ? PlayerPrefs.GetString("PlayerName") : "name";
+        _playerName.text = (PlayerPrefs.HasKey(StartOrJoinServer.PlayerPrefsNameKey)) ? PlayerPrefs.GetString(StartOrJoinServer.PlayerPrefsNameKey) : "name";
         
     }
 }

@@ -116,7 +116,7 @@ public class PopulateVerticalView : MonoBehaviour
         PortInputField.readOnly = false;
         PlayerNameInputField.readOnly = false;
         PortInputField.text = "7777";
-        PlayerNameInputField.text = (PlayerPrefs.HasKey("PlayerName")) ? PlayerPrefs.GetString("PlayerName") : "name";
+        PlayerNameInputField.text = (PlayerPrefs.HasKey(StartOrJoinServer.PlayerPrefsNameKey)) ? PlayerPrefs.GetString(StartOrJoinServer.PlayerPrefsNameKey) : "name";
 
         // add onClick events for cancel and startGame button, replacing those of an earlier opening
         CancelButton.onClick.RemoveAllListeners();

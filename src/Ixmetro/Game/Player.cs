@@ -4,6 +4,7 @@ using Ixmetro.UI;
 using Ixmetro.Game.UI;
 using MLAPI.NetworkVariable;
 using MLAPI.Messaging;
+using UI.MainMenu;
 namespace Ixmetro.Game
 {
     public class Player : Ship
@@ -50,7 +51,7 @@ namespace Ixmetro.Game
                 mainCamera.transform.parent = gameObject.transform;
                 mainCamera.transform.localPosition = _cameraOffset;
 
-                setPlayerNameServerRpc(PlayerPrefs.GetString("PlayerName"));
+                setPlayerNameServerRpc(PlayerPrefs.GetString(StartOrJoinServer.PlayerPrefsNameKey));
 
                 //show missile count in UI
                 IngameUIController.Instance.Target = this;
