@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;
-using MyVector3 = System.Numerics.Vector3;
 using UnityVector3 = UnityEngine.Vector3;
 
 namespace Ixmetro.ShipDesigner
@@ -303,7 +302,7 @@ namespace Ixmetro.ShipDesigner
                         _selectedShipButton = shipButton;
                     });
                 }
-                ShipArchiveContent.transform.GetComponent<RectTransform>().sizeDelta = new Vector2(0, 90 * (fileInfos.Length + YPosition));
+                ShipArchiveContent.sizeDelta = new Vector2(0, 90 * (fileInfos.Length + YPosition));
             }
         }
 
@@ -895,7 +894,7 @@ namespace Ixmetro.ShipDesigner
             if (selectedModule.frontNode != null)
             {
                 //create node that is grabed by mouse
-                var frontnode = Instantiate(PrefabNodeGameObject, currentlyGrabedInstance.transform.position + currentlyGrabedInstance.GetComponent<HardModuleInstance>().linkedHardModule.PositionFrontNode, Quaternion.Euler(Vector3.zero)).GetComponent<NodeInstance>();
+                var frontnode = Instantiate(PrefabNodeGameObject, currentlyGrabedInstance.transform.position + currentlyGrabedInstance.linkedHardModule.PositionFrontNode, Quaternion.Euler(Vector3.zero)).GetComponent<NodeInstance>();
                 //set node to be child
                 frontnode.transform.SetParent(currentlyGrabedInstance.transform);
                 //color it
@@ -907,7 +906,7 @@ namespace Ixmetro.ShipDesigner
                 //do the same with the other node if existing
                 if (selectedModule.backNode != null)
                 {
-                    var backNode = Instantiate(PrefabNodeGameObject, currentlyGrabedInstance.transform.position + currentlyGrabedInstance.GetComponent<HardModuleInstance>().linkedHardModule.PositionBackNode, Quaternion.Euler(Vector3.zero)).GetComponent<NodeInstance>();
+                    var backNode = Instantiate(PrefabNodeGameObject, currentlyGrabedInstance.transform.position + currentlyGrabedInstance.linkedHardModule.PositionBackNode, Quaternion.Euler(Vector3.zero)).GetComponent<NodeInstance>();
                     backNode.transform.SetParent(currentlyGrabedInstance.transform);
                     currentlyNotGrabedNode = backNode;
 
@@ -937,7 +936,7 @@ namespace Ixmetro.ShipDesigner
             {
                 selectedModule.backNode.frontModule = null;
 
-                var backnode = Instantiate(PrefabNodeGameObject, currentlyGrabedInstance.transform.position + currentlyGrabedInstance.GetComponent<HardModuleInstance>().linkedHardModule.PositionBackNode, Quaternion.Euler(Vector3.zero)).GetComponent<NodeInstance>();
+                var backnode = Instantiate(PrefabNodeGameObject, currentlyGrabedInstance.transform.position + currentlyGrabedInstance.linkedHardModule.PositionBackNode, Quaternion.Euler(Vector3.zero)).GetComponent<NodeInstance>();
                 backnode.transform.SetParent(currentlyGrabedInstance.transform);
 
                 backnode.GetComponent<MeshRenderer>().material.color = new Color(0f, 1f, 0f, 0.68f);
