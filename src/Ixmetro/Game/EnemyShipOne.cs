@@ -196,7 +196,6 @@ namespace Ixmetro.Game
                 if (hit4.transform.gameObject.GetComponent<Player>() == null)
                 {
                     MoveUp();
-                    hit4 = new RaycastHit();
                     return;
                 }
                 else
