@@ -37,10 +37,10 @@ namespace Ixmetro.Game
         void OnCollisionEnter(Collision collision)
         {
             if (!_isAlive) return;
-            var damageIc = collision.gameObject.GetComponent<IDamageable>();
-            if (damageIc != null)
+            var damageable = collision.gameObject.GetComponent<IDamageable>();
+            if (damageable != null)
             {
-                damageIc.GetDamageServerRpc(damageAmount);
+                damageable.GetDamageServerRpc(damageAmount);
             }
             this.StartExplosion();
         }
